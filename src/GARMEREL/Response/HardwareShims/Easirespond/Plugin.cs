@@ -215,7 +215,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             LoggingService.Log(new LogMessage("Com port: " + portConfiguration, Category.Device, Priority.High));
             // Parity and stop bits are fixed here; only the port name and baud rate come from the
             // detected configuration.
-            device = new EasirespondDevice(new SerialPortWrapper(portConfiguration.PortName, portConfiguration.BaudRate, System.IO.Ports.Parity.None, DeviceSettings.DataBits, System.IO.Ports.StopBits.One), Device.MessageHandlers.MessageHandlersFactory.GetHandlers(), new HandsetSequenceNumberTracker());
+            device = new EasirespondDevice(new SerialPortWrapper(portConfiguration.PortName, portConfiguration.BaudRate, System.IO.Ports.Parity.None, DeviceSettings.DataBits, System.IO.Ports.StopBits.One), Device.MessageHandlers.MessageHandlersFactory.GetHandlers(), HandsetSequenceNumberTracker.Instance);
             device.Initialise();
 
             // Handlers are attached only after the device is initialised, so no events reach this
@@ -494,7 +494,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
         {
             if (ConfigurationService == null)
             {
-                return null;
+                return PortConfiguration.Unknown;
             }
 
             // The configuration service will retrieve our configuration based on the Guid we return
@@ -560,8 +560,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             }
 
             LoggingService.Log(new LogMessage("Device not found.", Category.Device, Priority.High));
-            // This may be null when there is no configuration service, and DevicePresent is called
-            // with it anyway.
+            // This is Unknown when there is no configuration service, and DevicePresent refuses it.
             config = LoadPortConfigurationFromConfig();
             LoggingService.Log(new LogMessage(string.Format("COM Port from config: {0}", config), Category.Device, Priority.High));
             if (DeviceDetector.DevicePresent(config))
