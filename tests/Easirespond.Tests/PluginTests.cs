@@ -52,6 +52,7 @@ public class PluginTests : PluginHarness
             WaitForFrame(MessageType.SetMode, 2);
 
             Receiver.Login(1, 150);
+            WaitFor(() => Count(Joined) == 1);
             Receiver.Login(2, 175);
             WaitFor(() => Count(Joined) == 2);
             Receiver.Login(1, 150);
