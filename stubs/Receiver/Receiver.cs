@@ -52,6 +52,7 @@ namespace ReceiverStub
         private readonly object writePadlock = new object();
         private readonly List<Frame> received = new List<Frame>();
         private readonly Dictionary<uint, byte[]> handsets = new Dictionary<uint, byte[]>(); // battery, packet number
+        private readonly HashSet<(MessageType, ushort)> handled = new HashSet<(MessageType, ushort)>();
         private readonly Thread reader;
         private volatile bool running = true;
         private byte mode;
@@ -201,6 +202,11 @@ namespace ReceiverStub
                 // real open): wait and read again.
                 var count = (int)read(master, buffer, buffer.Length);
                 PortOpen = count > 0 || Marshal.GetLastPInvokeError() != EIO;
+                if (!PortOpen)
+                {
+                    // A plug-in that opens the port anew numbers its frames from 0 again.
+                    handled.Clear();
+                }
                 if (count <= 0)
                 {
                     Thread.Sleep(10);
@@ -229,11 +235,14 @@ namespace ReceiverStub
                 Send(BuildFrame(MessageType.Ack, frame.Number, ChecksumFailed));
                 return;
             }
-            if (frame.Type == MessageType.ClearBuffer)
+            // A frame that the plug-in sends again, because it missed the ack, is acknowledged again
+            // but not acted on twice.
+            var repeat = !handled.Add((frame.Type, frame.Number));
+            if (frame.Type == MessageType.ClearBuffer && !repeat)
             {
                 LastNumber = 0;
             }
-            if (frame.Type == MessageType.SetMode)
+            if (frame.Type == MessageType.SetMode && !repeat)
             {
                 // The handsets number their packets from 1 again when the mode changes.
                 mode = frame.Parameters[0];

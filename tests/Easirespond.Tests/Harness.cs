@@ -36,12 +36,58 @@ public sealed class MemoryConfigurationService : IConfigurationService
 }
 
 /// <summary>
-/// A Plugin with a receiver stand-in in the same process; events are collected as they come.
+/// A receiver stand-in in the same process, and waits with a timeout.
 /// </summary>
-public abstract class PluginHarness : IDisposable
+public abstract class ReceiverHarness : IDisposable
+{
+    protected readonly Receiver Receiver = new Receiver();
+
+    public static bool Within(int milliseconds, Func<bool> condition)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.ElapsedMilliseconds > milliseconds)
+            {
+                return false;
+            }
+            Thread.Sleep(10);
+        }
+        return true;
+    }
+
+    public static void WaitFor(Func<bool> condition, int milliseconds = 5000)
+    {
+        Assert.True(Within(milliseconds, condition), "timed out");
+    }
+
+    public static Func<Frame, bool> Is(MessageType type, params byte[] parameters)
+    {
+        return frame => frame.Type == type && frame.Parameters.Take(parameters.Length).SequenceEqual(parameters);
+    }
+
+    protected void WaitForFrame(MessageType type, params byte[] parameters)
+    {
+        WaitFor(() => Receiver.Received.Any(Is(type, parameters)));
+    }
+
+    protected static int Count<T>(List<T> events)
+    {
+        lock (events) { return events.Count; }
+    }
+
+    public virtual void Dispose()
+    {
+        Receiver.Dispose();
+    }
+}
+
+/// <summary>
+/// A Plugin joined to the receiver stand-in; its events are collected as they come.
+/// </summary>
+public abstract class PluginHarness : ReceiverHarness
 {
     protected static readonly string ComPortFile = Path.Combine(Path.GetDirectoryName(typeof(Plugin).Assembly.Location), "ComPort.txt");
-    protected readonly Receiver Receiver = new Receiver();
     protected readonly Plugin Plugin = new Plugin();
     protected readonly ListLoggingService Log = new ListLoggingService();
     protected readonly MemoryConfigurationService Configuration = new MemoryConfigurationService();
@@ -59,26 +105,6 @@ public abstract class PluginHarness : IDisposable
         Plugin.ButtonPressed += (sender, e) => { lock (Pressed) Pressed.Add(e); };
     }
 
-    public static void WaitFor(Func<bool> condition, int milliseconds = 5000)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!condition())
-        {
-            Assert.True(watch.ElapsedMilliseconds < milliseconds, "timed out");
-            Thread.Sleep(10);
-        }
-    }
-
-    public static Func<Frame, bool> Is(MessageType type, params byte[] parameters)
-    {
-        return frame => frame.Type == type && frame.Parameters.Take(parameters.Length).SequenceEqual(parameters);
-    }
-
-    protected void WaitForFrame(MessageType type, params byte[] parameters)
-    {
-        WaitFor(() => Receiver.Received.Any(Is(type, parameters)));
-    }
-
     protected void InitialiseFromComPortTxt()
     {
         File.WriteAllText(ComPortFile, Receiver.PortName + "|230400");
@@ -86,15 +112,10 @@ public abstract class PluginHarness : IDisposable
         WaitForFrame(MessageType.ClearBuffer);
     }
 
-    protected int Count<T>(List<T> events)
-    {
-        lock (events) { return events.Count; }
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         Plugin.Shutdown();
         File.Delete(ComPortFile);
-        Receiver.Dispose();
+        base.Dispose();
     }
 }

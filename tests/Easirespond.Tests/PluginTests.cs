@@ -95,16 +95,18 @@ public class PluginTests : PluginHarness
         Plugin.ExecuteCommand("HANDSET_POWER_OFF", null);
 
         WaitForFrame(MessageType.BroadcastCommand, 0);
-        Assert.Equal(new byte[] { 1, 0 }, Receiver.Received.Where(f => f.Type == MessageType.BroadcastCommand).Select(f => f.Parameters[0]));
+        // Distinct: the device resends a message whose ack came before it was registered.
+        Assert.Equal(new byte[] { 1, 0 }, Receiver.Received.Where(f => f.Type == MessageType.BroadcastCommand).Select(f => f.Parameters[0]).Distinct());
     }
 
     [Fact]
     public void ShutdownClearsTheReceiverAndClosesThePort()
     {
         InitialiseFromComPortTxt();
+        var clearBuffers = Receiver.Received.Count(f => f.Type == MessageType.ClearBuffer);
 
         Plugin.Shutdown();
 
-        WaitFor(() => Receiver.Received.Count(f => f.Type == MessageType.ClearBuffer) == 2 && !Receiver.PortOpen);
+        WaitFor(() => Receiver.Received.Count(f => f.Type == MessageType.ClearBuffer) > clearBuffers && !Receiver.PortOpen);
     }
 }

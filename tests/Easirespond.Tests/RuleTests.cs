@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using GARMEREL.Response.HardwareShims.Easirespond.Device;
 using GARMEREL.Response.HardwareShims.Easirespond.Device.Data;
 using GARMEREL.Response.HardwareShims.Easirespond.Device.Messages;
+using TinyMessenger;
+using TinyMessenger.Messages;
 using Xunit;
 
 public class RuleTests
@@ -64,6 +67,21 @@ public class RuleTests
     public void BatteryPercentageFromTheBatteryByte(byte battery, int percentage)
     {
         Assert.Equal(percentage, VoltageConverter.PercentageFromParameter(battery));
+    }
+
+    [Fact]
+    public void TheHubDeliversUntilTheTokenIsDisposed()
+    {
+        var hub = new TinyMessengerHub();
+        var delivered = new List<HandsetJoinedMessage>();
+        var token = hub.Subscribe<HandsetJoinedMessage>(delivered.Add);
+        var message = new HandsetJoinedMessage(this, 1, 65);
+
+        hub.Publish(message);
+        token.Dispose();
+        hub.Publish(new HandsetJoinedMessage(this, 2, 65));
+
+        Assert.Equal(new[] { message }, delivered);
     }
 
     private static byte[] Replace(byte[] bytes, int position, byte value)

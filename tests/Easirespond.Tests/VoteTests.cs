@@ -52,7 +52,7 @@ public class VoteTests : PluginHarness
         WaitFor(() => Log.Lines.Count(l => l == "Received keypress") == 4);
 
         Plugin.StartVote(new VotingSession(SessionType.Numbers));
-        WaitFor(() => Receiver.Received.Count(Is(MessageType.SetMode, 3)) == 2);
+        WaitFor(() => Receiver.Received.Count(Is(MessageType.SetMode, 3)) >= 2);
         Receiver.Key(1, HardwareButton.YellowHexagon);
         WaitFor(() => Count(Pressed) == 3);
 
