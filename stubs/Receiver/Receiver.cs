@@ -45,7 +45,7 @@ namespace ReceiverStub
 
     public sealed class Receiver : IDisposable
     {
-        public const int FrameLength = 22;
+        private const int FrameLength = 22;
         private const byte Success = 0, ChecksumFailed = 1;
         private const int EIO = 5;
         private readonly int master;
@@ -56,6 +56,7 @@ namespace ReceiverStub
         private readonly Thread reader;
         private volatile bool running = true;
         private byte mode;
+        private ushort lastNumber; // of the last frame this receiver started; 0 after a ClearBuffer
 
         public Receiver()
         {
@@ -85,10 +86,6 @@ namespace ReceiverStub
         /// </summary>
         public bool Acknowledge { get; set; } = true;
 
-        /// <summary>
-        /// The number of the last frame this receiver started; 0 after a ClearBuffer.
-        /// </summary>
-        public ushort LastNumber { get; private set; }
 
         /// <summary>
         /// Whether a serial port has the slave side open; reads on the master fail while none has.
@@ -132,7 +129,7 @@ namespace ReceiverStub
         /// </summary>
         public Frame Alive(uint uid)
         {
-            var frame = BuildFrame(MessageType.HandsetKeepAlive, LastNumber, HandsetParameters(uid));
+            var frame = BuildFrame(MessageType.HandsetKeepAlive, lastNumber, HandsetParameters(uid));
             Send(frame);
             return new Frame(frame);
         }
@@ -144,7 +141,7 @@ namespace ReceiverStub
 
         public Frame SendNumbered(MessageType type, params byte[] parameters)
         {
-            var frame = BuildFrame(type, ++LastNumber, parameters);
+            var frame = BuildFrame(type, ++lastNumber, parameters);
             Send(frame);
             return new Frame(frame);
         }
@@ -240,7 +237,7 @@ namespace ReceiverStub
             var repeat = !handled.Add((frame.Type, frame.Number));
             if (frame.Type == MessageType.ClearBuffer && !repeat)
             {
-                LastNumber = 0;
+                lastNumber = 0;
             }
             if (frame.Type == MessageType.SetMode && !repeat)
             {
