@@ -63,6 +63,8 @@ public class DeviceTests : ReceiverHarness
         Assert.InRange(watch.ElapsedMilliseconds, 500, 2000);
         WaitFor(() => !port.IsOpen && Receiver.Received.Last().Type == ReceiverMessage.ClearBuffer, 8000);
         Assert.InRange(watch.ElapsedMilliseconds, 4000, 6000);
+        // Resent about every 500 ms, not on every 50 ms tick.
+        Assert.InRange(Receiver.Received.Count(f => f.Type == ReceiverMessage.InquireStatus), 2, 9);
     }
 
     [Fact]
@@ -106,6 +108,18 @@ public class DeviceTests : ReceiverHarness
 
         WaitFor(() => Count(left) == 1);
         Assert.Equal(7u, left.Single());
+    }
+
+    [Fact]
+    public void AfterASubscriberThrowsLaterFramesAreStillHandled()
+    {
+        device.HandsetLeft += (sender, e) => throw new System.InvalidOperationException();
+
+        Receiver.Off(1);
+        WaitFor(() => Count(left) == 1);
+        Receiver.Off(2);
+
+        WaitFor(() => Count(left) == 2);
     }
 
     [Fact]

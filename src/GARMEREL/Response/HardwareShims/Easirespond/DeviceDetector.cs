@@ -95,7 +95,11 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
                 var buffer = new byte[HardwareMessage.MessageLength];
                 for (int i = 0; i < 3; i++)
                 {
-                    port.Read(buffer, 0, buffer.Length);
+                    // A reply can arrive in pieces, so reading goes on until the frame is whole.
+                    for (int read = 0; read < buffer.Length; )
+                    {
+                        read += port.Read(buffer, read, buffer.Length - read);
+                    }
 
                     var message = (HardwareMessage)buffer;
                     if (message.MessageType != MessageType.Ack

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Timers;
 using GARMEREL.Response.HardwareShims.Easirespond.Device.Data;
 using GARMEREL.Response.HardwareShims.Easirespond.Device.Events;
@@ -45,10 +46,10 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
         private readonly Timer incomingMessageProcessorTimer = new Timer();
         private readonly ConcurrentQueue<HardwareMessage> incomingMessageQueue;
         /// <summary>
-        /// Keyed by the outgoing sequence number; holds the first send time, the framed message and
-        /// the optional callback run when the ack arrives.
+        /// Keyed by the outgoing sequence number; holds the first send time, the framed message, the
+        /// optional callback run when the ack arrives and the time it was last written.
         /// </summary>
-        private readonly ConcurrentDictionary<uint, Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>>> outgoingMessagesAwaitingAck;
+        private readonly ConcurrentDictionary<uint, Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>, DateTime>> outgoingMessagesAwaitingAck;
         /// <summary>
         /// Reused for every read, so its contents are only valid until the next read on the timer
         /// thread.
@@ -70,7 +71,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
             this.handsetSequenceNumberTracker = handsetSequenceNumberTracker;
             this.incomingMessageQueue = new ConcurrentQueue<HardwareMessage>();
             this.outgoingMessagesAwaitingAck =
-                new ConcurrentDictionary<uint, Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>>>();
+                new ConcurrentDictionary<uint, Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>, DateTime>>();
             this.messageHandlers = new Dictionary<MessageType, Action<IEasirespondDevice, IDeviceEvents, HardwareMessage>>();
             this.BindHandlers(messageHandlers);
             this.incomingDataProcessorTimer.AutoReset = true;
@@ -110,22 +111,23 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
             {
                 this.handsetSequenceNumberTracker.ResetAll();
             }
-            // The sequence number is taken before the increment below, so every message,
-            // acknowledged or not, uses up one number.
-            var outgoingMessage = new HardwareMessage(message.MessageType, (SequenceNumber)this.outgoingMessageSequenceNumber, message.Parameters);
+            // The sequence number is taken and incremented in one step, so two threads sending at
+            // once never share one, and every message, acknowledged or not, uses up one number.
+            var sequenceNumber = Interlocked.Increment(ref this.outgoingMessageSequenceNumber) - 1;
+            var outgoingMessage = new HardwareMessage(message.MessageType, (SequenceNumber)sequenceNumber, message.Parameters);
             this.WriteHardwareMessageToSerialPort(outgoingMessage);
             if (message.RequiresAck)
             {
                 // TryAdd leaves an existing entry with the same number in place, so a wrapped
                 // number cannot replace a pending message.
                 this.outgoingMessagesAwaitingAck.TryAdd(
-                    this.outgoingMessageSequenceNumber,
-                    new Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>>(
+                    sequenceNumber,
+                    new Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>, DateTime>(
                         DateTime.Now,
                         outgoingMessage,
-                        callback));
+                        callback,
+                        DateTime.Now));
             }
-            this.outgoingMessageSequenceNumber++;
         }
 
         public void Initialise()
@@ -305,24 +307,40 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
             // Stops the timer while draining; it is left off after a shutdown, because the early
             // return skips the re-enable at the end.
             this.incomingMessageProcessorTimer.Enabled = false;
-            HardwareMessage message;
-            while (this.incomingMessageQueue.TryDequeue(out message))
+            try
             {
-                this.DispatchIncomingMessage(message);
-            }
-            var messagesPastResendTimeout =
-                this.outgoingMessagesAwaitingAck.Where(
-                    t => t.Value.Item1.AddMilliseconds(RESEND_TIMEOUT) < DateTime.Now);
-            foreach (var unacknowledgedMessage in messagesPastResendTimeout)
-            {
-                // Measured from the first send, so resends do not extend the deadline: with 500
-                // and 4000 ms, about seven resends happen before shutdown.
-                if (unacknowledgedMessage.Value.Item1.AddMilliseconds(SHUTDOWN_TIMEOUT) < DateTime.Now)
+                HardwareMessage message;
+                while (this.incomingMessageQueue.TryDequeue(out message))
                 {
-                    this.Shutdown();
-                    return;
+                    this.DispatchIncomingMessage(message);
                 }
-                this.ResendUnacknowledgedMessage(unacknowledgedMessage.Value.Item2);
+                var messagesPastResendTimeout =
+                    this.outgoingMessagesAwaitingAck.Where(
+                        t => t.Value.Item4.AddMilliseconds(RESEND_TIMEOUT) < DateTime.Now);
+                foreach (var unacknowledgedMessage in messagesPastResendTimeout)
+                {
+                    // Measured from the first send, so resends do not extend the deadline: with 500
+                    // and 4000 ms, about seven resends happen before shutdown.
+                    if (unacknowledgedMessage.Value.Item1.AddMilliseconds(SHUTDOWN_TIMEOUT) < DateTime.Now)
+                    {
+                        this.Shutdown();
+                        return;
+                    }
+                    this.ResendUnacknowledgedMessage(unacknowledgedMessage.Value.Item2);
+                    // The next resend is timed from this one; an entry acknowledged meanwhile is
+                    // not put back.
+                    var value = unacknowledgedMessage.Value;
+                    this.outgoingMessagesAwaitingAck.TryUpdate(
+                        unacknowledgedMessage.Key,
+                        Tuple.Create(value.Item1, value.Item2, value.Item3, DateTime.Now),
+                        value);
+                }
+            }
+            catch (Exception)
+            {
+                // A throwing handler, ack callback or event subscriber must not leave the timer off.
+                this.incomingMessageProcessorTimer.Enabled = true;
+                throw;
             }
             this.incomingMessageProcessorTimer.Enabled = true;
         }
@@ -349,7 +367,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
         private void ProcessIncomingAck(HardwareMessage message)
         {
             var ackMessage = (AckMessage)message;
-            Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>> originalMessage;
+            Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>, DateTime> originalMessage;
             // An ack for an unknown or already removed number does nothing.
             this.outgoingMessagesAwaitingAck.TryRemove((uint)message.SequenceNumber, out originalMessage);
             if ((originalMessage != null) && (originalMessage.Item3 != null))
