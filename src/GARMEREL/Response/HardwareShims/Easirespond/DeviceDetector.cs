@@ -28,14 +28,14 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
                 {
                     // The first port that answers wins, and no more ports are probed. A port is
                     // tried at 230400 only if 256000 got no valid reply.
-                    if (DevicePresent(portName, 256000))
+                    if (DevicePresent(portName, DeviceSettings.OldBaudRate))
                     {
-                        result = new PortConfiguration(portName, 256000);
+                        result = new PortConfiguration(portName, DeviceSettings.OldBaudRate);
                         break;
                     }
-                    else if (DevicePresent(portName, 230400))
+                    else if (DevicePresent(portName, DeviceSettings.NewBaudRate))
                     {
-                        result = new PortConfiguration(portName, 230400);
+                        result = new PortConfiguration(portName, DeviceSettings.NewBaudRate);
                         break;
                     }
                 }
@@ -73,9 +73,9 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             {
                 port = new SerialPort(portName, baudRate)
                 {
-                    DataBits = 8,
-                    StopBits = StopBits.One,
-                    ReadBufferSize = 80240,
+                    DataBits = DeviceSettings.DataBits,
+                    StopBits = DeviceSettings.StopBits,
+                    ReadBufferSize = DeviceSettings.ReadBufferSize,
                     ReadTimeout = 250,
                     WriteTimeout = 250
                 };

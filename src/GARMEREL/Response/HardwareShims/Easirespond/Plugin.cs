@@ -215,7 +215,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             LoggingService.Log(new LogMessage("Com port: " + portConfiguration, Category.Device, Priority.High));
             // Parity and stop bits are fixed here; only the port name and baud rate come from the
             // detected configuration.
-            device = new EasirespondDevice(new SerialPortWrapper(portConfiguration.PortName, portConfiguration.BaudRate, System.IO.Ports.Parity.None, DeviceSettings.DataBits, System.IO.Ports.StopBits.One), Device.MessageHandlers.MessageHandlersFactory.GetHandlers(), HandsetSequenceNumberTracker.Instance);
+            device = new EasirespondDevice(new SerialPortWrapper(portConfiguration.PortName, portConfiguration.BaudRate, System.IO.Ports.Parity.None, DeviceSettings.DataBits, DeviceSettings.StopBits), Device.MessageHandlers.MessageHandlersFactory.GetHandlers(), HandsetSequenceNumberTracker.Instance);
             device.Initialise();
 
             // Handlers are attached only after the device is initialised, so no events reach this

@@ -75,11 +75,10 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
             this.messageHandlers = new Dictionary<MessageType, Action<IEasirespondDevice, IDeviceEvents, HardwareMessage>>();
             this.BindHandlers(messageHandlers);
             this.incomingDataProcessorTimer.AutoReset = true;
-            // Matches the 50 ms named in the constants above; keep both in step if either changes.
-            this.incomingDataProcessorTimer.Interval = 50;
+            this.incomingDataProcessorTimer.Interval = INCOMING_DATA_PROCESSOR_TIMER_TICK;
             this.incomingDataProcessorTimer.Elapsed += this.ProcessIncomingData;
             this.incomingMessageProcessorTimer.AutoReset = true;
-            this.incomingMessageProcessorTimer.Interval = 50;
+            this.incomingMessageProcessorTimer.Interval = INCOMING_MESSAGE_PROCESSOR_TIMER_TICK;
             this.incomingMessageProcessorTimer.Elapsed += this.ProcessIncomingMessageQueue;
             this.ReceiverMode = ReceiverMode.Unknown;
         }
@@ -132,10 +131,10 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
 
         public void Initialise()
         {
-            this.serialPort.DataBits = 8;
-            this.serialPort.StopBits = System.IO.Ports.StopBits.One;
+            this.serialPort.DataBits = DeviceSettings.DataBits;
+            this.serialPort.StopBits = DeviceSettings.StopBits;
             // Sized so that several seconds of 22-byte frames can build up between 50 ms reads.
-            this.serialPort.ReadBufferSize = 80240;
+            this.serialPort.ReadBufferSize = DeviceSettings.ReadBufferSize;
             this.serialPort.Open();
             // Drops whatever the receiver sent before opening, so reading starts on a frame
             // boundary.

@@ -37,7 +37,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
             // A bare port name such as "COM3" defaults to 230400 baud.
             if (bits.Length == 1)
             {
-                baudRate = 230400;
+                baudRate = DeviceSettings.NewBaudRate;
             }
             else if (!int.TryParse(bits[1], out baudRate))
             {
