@@ -500,8 +500,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             // The configuration service will retrieve our configuration based on the Guid we return
             // from the Identifier property.
             var configString = ConfigurationService.LoadConfiguration(this);
-            var config = PortConfiguration.FromConfigString(configString);
-            return config;
+            return PortConfiguration.FromConfigString(configString);
         }
 
         private void SavePortNameToConfig(PortConfiguration portConfiguration)

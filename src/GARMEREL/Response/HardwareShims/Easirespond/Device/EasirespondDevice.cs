@@ -365,7 +365,6 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
 
         private void ProcessIncomingAck(HardwareMessage message)
         {
-            var ackMessage = (AckMessage)message;
             Tuple<DateTime, HardwareMessage, Action<IEasirespondDevice, HardwareMessage>, DateTime> originalMessage;
             // An ack for an unknown or already removed number does nothing.
             this.outgoingMessagesAwaitingAck.TryRemove((uint)message.SequenceNumber, out originalMessage);
@@ -393,9 +392,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device
             // 22-byte frame from interleaving with another.
             lock (this.comPadlock)
             {
-                {
-                    this.serialPort.Write(message, 0, HardwareMessage.MessageLength);
-                }
+                this.serialPort.Write(message, 0, HardwareMessage.MessageLength);
             }
         }
 

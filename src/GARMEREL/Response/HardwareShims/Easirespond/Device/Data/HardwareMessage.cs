@@ -82,10 +82,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device.Data
             // Byte order here must match the offsets used when parsing below: 0 start, 1 checksum,
             // 2 type, 3–4 sequence, 5–20 parameters, 21 end.
             var data = new byte[] { source.Start, source.Checksum, (byte)source.MessageType };
-            var data1 =
-                from datum in data.Concat((byte[])source.SequenceNumber).Concat((byte[])source.Parameters)
-                select datum;
-            return data1.Concat(new[] { source.End }).ToArray();
+            return data.Concat((byte[])source.SequenceNumber).Concat((byte[])source.Parameters).Concat(new[] { source.End }).ToArray();
         }
 
         public static implicit operator HardwareMessage(byte[] source)
@@ -139,8 +136,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device.Data
             var parameters = (byte[])this.Parameters;
             checksum = parameters.Aggregate(checksum, (b1, b2) => b1 + b2);
             checksum += this.End;
-            var checksum2 = (byte)(checksum & 0xff);
-            return (byte)~checksum2;
+            return (byte)~(checksum & 0xff);
         }
     }
 }

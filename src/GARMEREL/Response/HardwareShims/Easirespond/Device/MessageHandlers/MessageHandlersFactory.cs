@@ -12,18 +12,12 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device.MessageHandlers
         {
             // The query is lazy, so each enumeration of the result creates new handler instances.
             // Only concrete types with a public parameterless constructor are included.
-            var handlers =
+            return
                 from type in typeof (MessageHandlersFactory).Assembly.GetTypes()
                 where !type.IsAbstract 
                 where typeof (IMessageHandler).IsAssignableFrom(type) 
                 where type.GetConstructor(Type.EmptyTypes) != null 
                 select (IMessageHandler) Activator.CreateInstance(type);
-
-            foreach (var handler in handlers)
-            {
-            }
-
-            return handlers;
         }
     }
 }
