@@ -10,7 +10,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
     using GARMEREL.Response.Hardware.Logging;
     using GARMEREL.Response.HardwareShims.Easirespond.Device;
     using HandsetResponse = Hardware.HandsetResponseTypes.HandsetResponse;
-    using Response = HardwareShims.Easirespond.Device.Events.HardwareButton;
+    using HardwareButton = HardwareShims.Easirespond.Device.Events.HardwareButton;
 
     /// <summary>
     /// The GUID here must match the identifier field; the configuration service stores the saved
@@ -94,7 +94,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             {
                 // Handsets built here carry only the uid, so battery level is not reported through
                 // this list.
-                return handsetList.Select(device => new Handset(device.ToString()));
+                return handsetList.Select(uid => new Handset(uid.ToString()));
             }
         }
 
@@ -322,7 +322,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
         /// The meaning of a button depends on the current session type; with no session or an
         /// unknown type every press maps to NoResponse.
         /// </summary>
-        private HandsetResponse MapResponse(Response hardwareButton)
+        private HandsetResponse MapResponse(HardwareButton hardwareButton)
         {
             if (currentSession == null)
             {
@@ -348,26 +348,26 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             }
         }
 
-        private HandsetResponse MapLettersResponse(Response hardwareButton)
+        private HandsetResponse MapLettersResponse(HardwareButton hardwareButton)
         {
             switch (hardwareButton)
             {
-                case Response.GreenDiamond:
+                case HardwareButton.GreenDiamond:
                     return Hardware.HandsetResponseTypes.Letters.F;
 
-                case Response.YellowHexagon:
+                case HardwareButton.YellowHexagon:
                     return Hardware.HandsetResponseTypes.Letters.E;
 
-                case Response.RedStar:
+                case HardwareButton.RedStar:
                     return Hardware.HandsetResponseTypes.Letters.D;
 
-                case Response.PurpleTriangle:
+                case HardwareButton.PurpleTriangle:
                     return Hardware.HandsetResponseTypes.Letters.C;
 
-                case Response.OrangeSquare:
+                case HardwareButton.OrangeSquare:
                     return Hardware.HandsetResponseTypes.Letters.B;
 
-                case Response.BlueCircle:
+                case HardwareButton.BlueCircle:
                     return Hardware.HandsetResponseTypes.Letters.A;
 
                 default:
@@ -375,26 +375,26 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
             }
         }
 
-        private HandsetResponse MapNumbersResponse(Response hardwareButton)
+        private HandsetResponse MapNumbersResponse(HardwareButton hardwareButton)
         {
             switch (hardwareButton)
             {
-                case Response.GreenDiamond:
+                case HardwareButton.GreenDiamond:
                     return Hardware.HandsetResponseTypes.Numbers.Six;
 
-                case Response.YellowHexagon:
+                case HardwareButton.YellowHexagon:
                     return Hardware.HandsetResponseTypes.Numbers.Five;
 
-                case Response.RedStar:
+                case HardwareButton.RedStar:
                     return Hardware.HandsetResponseTypes.Numbers.Four;
 
-                case Response.PurpleTriangle:
+                case HardwareButton.PurpleTriangle:
                     return Hardware.HandsetResponseTypes.Numbers.Three;
 
-                case Response.OrangeSquare:
+                case HardwareButton.OrangeSquare:
                     return Hardware.HandsetResponseTypes.Numbers.Two;
 
-                case Response.BlueCircle:
+                case HardwareButton.BlueCircle:
                     return Hardware.HandsetResponseTypes.Numbers.One;
 
                 default:
@@ -406,21 +406,21 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
         /// Only the circle and square buttons answer true/false; every other button, including the
         /// centre logo, gives NoResponse.
         /// </summary>
-        private HandsetResponse MapTrueFalseResponse(Response hardwareButton)
+        private HandsetResponse MapTrueFalseResponse(HardwareButton hardwareButton)
         {
             switch (hardwareButton)
             {
-                case Response.GreenDiamond:
-                case Response.YellowHexagon:
-                case Response.CentreLogo:
-                case Response.RedStar:
-                case Response.PurpleTriangle:
+                case HardwareButton.GreenDiamond:
+                case HardwareButton.YellowHexagon:
+                case HardwareButton.CentreLogo:
+                case HardwareButton.RedStar:
+                case HardwareButton.PurpleTriangle:
                     break;
 
-                case Response.BlueCircle:
+                case HardwareButton.BlueCircle:
                     return Hardware.HandsetResponseTypes.TrueFalse.True;
 
-                case Response.OrangeSquare:
+                case HardwareButton.OrangeSquare:
                     return Hardware.HandsetResponseTypes.TrueFalse.False;
             }
 
@@ -530,12 +530,12 @@ namespace GARMEREL.Response.HardwareShims.Easirespond
                 }
 
                 var textFileFilename = System.IO.Path.Combine(directory, "ComPort.txt");
-                var portConfiguration = System.IO.File.ReadAllLines(textFileFilename)
+                var configString = System.IO.File.ReadAllLines(textFileFilename)
                                         .Where(s => !s.StartsWith("#")
                                             && !string.IsNullOrWhiteSpace(s))
                                             .FirstOrDefault();
 
-                return portConfiguration == null ? PortConfiguration.Unknown : PortConfiguration.FromConfigString(portConfiguration);
+                return configString == null ? PortConfiguration.Unknown : PortConfiguration.FromConfigString(configString);
             }
             catch
             {

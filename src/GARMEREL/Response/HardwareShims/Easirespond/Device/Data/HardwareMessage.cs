@@ -17,13 +17,13 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device.Data
         /// Builds the frame with a zero checksum and then fills in the real one, which leaves out
         /// the checksum byte itself.
         /// </summary>
-        public HardwareMessage(MessageType message, SequenceNumber sequenceNumber, Parameters parameters)
-            : this(message, 0, sequenceNumber, parameters)
+        public HardwareMessage(MessageType messageType, SequenceNumber sequenceNumber, Parameters parameters)
+            : this(messageType, 0, sequenceNumber, parameters)
         {
             this.Checksum = this.CalculateChecksum();
         }
 
-        public HardwareMessage(MessageType message, byte checksum, SequenceNumber sequenceNumber, Parameters parameters)
+        public HardwareMessage(MessageType messageType, byte checksum, SequenceNumber sequenceNumber, Parameters parameters)
         {
             if (sequenceNumber == null)
             {
@@ -34,7 +34,7 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device.Data
                 throw new ArgumentNullException("parameters", "parameters is null.");
             }
             this.Start = 1;
-            this.MessageType = message;
+            this.MessageType = messageType;
             this.SequenceNumber = sequenceNumber;
             this.Parameters = parameters;
             this.Checksum = checksum;
@@ -115,10 +115,10 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device.Data
             {
                 throw new ArgumentException("MessageType is unknown");
             }
-            var message = (MessageType)Enum.ToObject(typeof(MessageType), messageByte);
+            var messageType = (MessageType)Enum.ToObject(typeof(MessageType), messageByte);
             var sequenceNumber = source.Skip(3).Take(2).ToArray();
             var parameters = source.Skip(5).Take(16).ToArray();
-            return new HardwareMessage(message, checksum, (SequenceNumber)sequenceNumber, (Parameters)parameters);
+            return new HardwareMessage(messageType, checksum, (SequenceNumber)sequenceNumber, (Parameters)parameters);
         }
 
         /// <summary>

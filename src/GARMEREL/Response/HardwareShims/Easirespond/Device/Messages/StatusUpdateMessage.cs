@@ -38,12 +38,11 @@ namespace GARMEREL.Response.HardwareShims.Easirespond.Device.Messages
         {
             get
             {
-                byte networkIdentifierLsb = this.Parameters.Parameter1;
-                byte networkIdentifierMsb = this.Parameters.Parameter2;
-                byte networkIdentifierMidByte = this.Parameters.Parameter3;
-                // The byte order differs from the local names: parameter 1 is the top byte and
-                // parameter 3 the bottom, e.g. 1,2,3 gives 0x010203.
-                return ((uint)networkIdentifierLsb << 16) + ((uint)networkIdentifierMsb << 8) + networkIdentifierMidByte;
+                byte networkIdentifierMsb = this.Parameters.Parameter1;
+                byte networkIdentifierMidByte = this.Parameters.Parameter2;
+                byte networkIdentifierLsb = this.Parameters.Parameter3;
+                // Big-endian across parameters 1 to 3: 1,2,3 gives 0x010203.
+                return ((uint)networkIdentifierMsb << 16) + ((uint)networkIdentifierMidByte << 8) + networkIdentifierLsb;
             }
         }
 
